@@ -55,6 +55,7 @@ namespace Microsoft.CPub.BackgroundTasks
             if (source == null)
             {
                 // Telemetry service requires the source
+                m_deferral.Complete();
                 return;
             }
 
