@@ -10,6 +10,7 @@ using System.Linq;
 using WhatsNew.Telemetry;
 using WhatsNew.Services;
 using System.Collections.Generic;
+using System.Security;
 
 namespace Microsoft.CPub.BackgroundTasks
 {
@@ -113,11 +114,17 @@ namespace Microsoft.CPub.BackgroundTasks
                 SaveId(notification.Id, toastShownIds);
             }
 
+            // OnCanceled has completed the deferral; notifications not shown stay unshown.
+            if (m_isCanceled)
+            {
+                return;
+            }
+
             // get the source again to check if the set has been updated by other tasks
             var updatedSource = await NotificationSource.CreateAsyncRetry("NotificationSource.xml");
             // If another task replaced the notification set meanwhile, the newer set is the one
-            // marked as viewed below.
-            bool needsUpdate = (updatedSource.HasNotificationSetChanged(source.NotificationSet.Id));
+            // marked as viewed below. With no source now, the set read at the start is kept.
+            bool needsUpdate = (updatedSource != null && updatedSource.HasNotificationSetChanged(source.NotificationSet.Id));
             if (needsUpdate)
             {
                 System.Diagnostics.Debug.WriteLine("Updating active notifications because: " + source.NotificationSet.LastReplacedByNotificationSet);
@@ -137,15 +144,15 @@ namespace Microsoft.CPub.BackgroundTasks
         #region Cancel Handling
         private void OnCanceled(IBackgroundTaskInstance sender, BackgroundTaskCancellationReason reason)
         {
-            // Uses the telemetry factory and service that Run sets up. The event carries the
-            // instance id and the cancellation reason.
-            TelemetryEvent telemetryEvent = this.m_telemetryFactory.Error(
+            // Uses the telemetry factory and service that Run sets up, and logs nothing before then.
+            // The event carries the instance id and the cancellation reason.
+            TelemetryEvent telemetryEvent = this.m_telemetryFactory?.Error(
                 "BackgroundTaskCanceledError",
                 "Background task for showing toast notifications was unexpectedly canceled. " +
                     "Task instance Id: " + sender.InstanceId.ToString() +
                     ", Cancellation reason: " + reason.ToString(),
                 ErrorLevel.ActionableError);
-            m_telemetryService.LogEvent(telemetryEvent);
+            m_telemetryService?.LogEvent(telemetryEvent);
 
             m_deferral.Complete();
             // Stops the loop in Run after its current iteration.
@@ -187,8 +194,9 @@ namespace Microsoft.CPub.BackgroundTasks
         private XmlDocument CreateToastXmlPayload(NotificationItem notification)
         {
             // Target URI, title and text fill the launch attribute and the two text lines in that
-            // order.
-            string payload = string.Format(TOAST_XML_TEMPLATE, notification.TargetUri, notification.Title, notification.Text);
+            // order, escaped as XML.
+            string payload = string.Format(TOAST_XML_TEMPLATE, SecurityElement.Escape(notification.TargetUri),
+                SecurityElement.Escape(notification.Title), SecurityElement.Escape(notification.Text));
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(payload);
             return doc;

@@ -15,7 +15,7 @@ namespace Microsoft.CPub.BackgroundTasks.Tests
         const string SOURCE = @"<NotificationSource updateNotificationFileName='NotificationUpdate.xml'>
                 <NotificationSet id='set1'>
                     <Notification id='welcome' title='Welcome' text='See what is new.' targetUri='app://welcome'/>
-                    <Notification id='tips' title='Tips' text='Try these.' targetUri='app://tips'/>
+                    <Notification id='tips' title='Tips &amp; tricks' text='Try these.' targetUri='app://tips?a=1&amp;b=2'/>
                 </NotificationSet>
             </NotificationSource>";
 
@@ -25,9 +25,9 @@ namespace Microsoft.CPub.BackgroundTasks.Tests
             ApplicationData.Current.LocalSettings.Values["toastShownIds"] = null;
         }
 
-        static string Run(BackgroundTaskInstance instance, bool cancel = false)
+        static string Run(BackgroundTaskInstance instance, bool cancel = false, StringWriter output = null)
         {
-            StringWriter output = new StringWriter();
+            output = output ?? new StringWriter();
             Console.SetOut(output);
             IBackgroundTask task = (IBackgroundTask)Activator.CreateInstance(
                 Type.GetType("Microsoft.CPub.BackgroundTasks.ToastNotificationTask, BackgroundTasks", true));
@@ -48,7 +48,7 @@ namespace Microsoft.CPub.BackgroundTasks.Tests
             Assert.Equal("Toast: Welcome | See what is new. -> app://welcome", lines[0]);
             Assert.StartsWith("Telemetry: ToastNotificationShown", lines[1]);
             Assert.Contains("Id=welcome", lines[1]);
-            Assert.Equal("Toast: Tips | Try these. -> app://tips", lines[2]);
+            Assert.Equal("Toast: Tips & tricks | Try these. -> app://tips?a=1&b=2", lines[2]);
             Assert.Contains("Id=tips", lines[3]);
             Assert.DoesNotContain("Toast:", Run(new BackgroundTaskInstance()));
         }
@@ -85,6 +85,12 @@ namespace Microsoft.CPub.BackgroundTasks.Tests
         }
 
         [Fact]
+        public void EndsWhenSourceIsGoneAfterTheToasts()
+        {
+            Assert.Contains("Toast: Tips", Run(new BackgroundTaskInstance(), false, new SourceDeletingWriter()));
+        }
+
+        [Fact]
         public void LogsCancellationWithInstanceIdAndReason()
         {
             BackgroundTaskInstance instance = new BackgroundTaskInstance();
@@ -92,6 +98,22 @@ namespace Microsoft.CPub.BackgroundTasks.Tests
             string cancelLine = Run(instance, true).Split(Environment.NewLine).Single(line => line.Contains("BackgroundTaskCanceledError"));
 
             Assert.Contains("Task instance Id: " + instance.InstanceId + ", Cancellation reason: Abort", cancelLine);
+
+            // Canceled while the source is still being read, before telemetry is set up.
+            File.WriteAllText("NotificationSource.xml", "<NotificationSource");
+            Assert.DoesNotContain("Telemetry:", Run(new BackgroundTaskInstance(), true));
+        }
+
+        /// <summary>
+        /// Output that deletes the notification source at each line, as another task may.
+        /// </summary>
+        sealed class SourceDeletingWriter : StringWriter
+        {
+            public override void WriteLine(string value)
+            {
+                File.Delete("NotificationSource.xml");
+                base.WriteLine(value);
+            }
         }
     }
 }
