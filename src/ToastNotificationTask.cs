@@ -258,10 +258,10 @@ namespace Microsoft.CPub.BackgroundTasks
 
             List<int> years = new List<int>();
             List<int> daysOfYear = new List<int>();
-            foreach (var id in toastShownIds)
+            foreach (var kvp in toastShownIds)
             {
-                years.Add(id.Value.Year);
-                daysOfYear.Add(id.Value.DayOfYear);
+                years.Add(kvp.Value.Year);
+                daysOfYear.Add(kvp.Value.DayOfYear);
             }
 
             values[TOAST_SHOWN_COMPOSITE_YEAR_VALS] = years.ToArray();
